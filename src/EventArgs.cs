@@ -1,0 +1,60 @@
+using System.Net;
+
+namespace CastConsole
+{
+    public class ReceivedEventArgs
+    {
+	    private string Path = null;
+	    public ReceivedEventArgs(string fileName)
+	    {
+		    Path = fileName;
+	    }
+	    public ReceivedEventArgs()
+	    {}
+	    public string FileName
+	    {
+		    get
+		    {
+			    return Path;
+		    }
+	    }
+    }
+    public class PeerEventArgs
+    {
+        private PeerItem peer = null;
+
+        public PeerEventArgs()
+        {
+            peer = new PeerItem();
+        }
+
+        public PeerEventArgs(IPAddress address, string peerName)
+        {
+            peer = new PeerItem(address, peerName);
+        }
+
+        public IPAddress Address
+        {
+            get
+            {
+                return peer.Address;
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return peer.PeerName;
+            }
+        }
+
+        public PeerItem Peer
+        {
+            get
+            {
+                return peer;
+            }
+        }
+    }
+}
