@@ -88,12 +88,17 @@ namespace CastConsole
             while (size > 0)
             {
                 size = cli.Receive(buf, buf.Length, SocketFlags.None);
-                // FIN受信時は1バイトのFINを受信
+                // FINが単独の1バイトで届いたとき
                 if (size == 1 && buf[0] == 0xFF)
                 {
                     break;
                 }
                 myFile.Write(buf, 0, size);
+            }
+            // FINがデータの末尾と一緒に届いたときは、書き込んだFINを取り除く
+            if (size == 0 && myFile.Length > 0)
+            {
+                myFile.SetLength(myFile.Length - 1);
             }
             myFile.Close();
             cli.Shutdown(SocketShutdown.Both);
