@@ -163,7 +163,7 @@ namespace CastConsole
                     }
                     lock (peerList.Keys.SyncRoot)
                     {
-                        foreach (IPAddress address in peerList.Keys)
+                        foreach (IPAddress address in new ArrayList(peerList.Keys))
                         {
                             try
                             {

@@ -28,6 +28,7 @@ namespace CastConsole
         /// </summary>
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             this.audioLabel = new System.Windows.Forms.Label();
             this.audioComboBox = new System.Windows.Forms.ComboBox();
             this.videoCheckBox = new System.Windows.Forms.CheckBox();
@@ -40,6 +41,7 @@ namespace CastConsole
             this.addressColumnHeader = new System.Windows.Forms.ColumnHeader();
             this.statusStrip = new System.Windows.Forms.StatusStrip();
             this.statusLabel = new System.Windows.Forms.ToolStripStatusLabel();
+            this.registerTimer = new System.Windows.Forms.Timer(this.components);
             this.statusStrip.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -144,6 +146,11 @@ namespace CastConsole
             this.statusLabel.Size = new System.Drawing.Size(44, 17);
             this.statusLabel.Text = "Defualt";
             // 
+            // registerTimer
+            // 
+            this.registerTimer.Interval = 2000;
+            this.registerTimer.Tick += new System.EventHandler(this.registerTimer_Tick);
+            // 
             // CastBoard
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
@@ -185,5 +192,6 @@ namespace CastConsole
         private System.Windows.Forms.ColumnHeader addressColumnHeader;
         private System.Windows.Forms.StatusStrip statusStrip;
         private System.Windows.Forms.ToolStripStatusLabel statusLabel;
+        private System.Windows.Forms.Timer registerTimer;
     }
 }

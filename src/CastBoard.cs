@@ -46,10 +46,18 @@ namespace CastConsole
             receiver.OnReceivedEvent += new OnReceivedEventDelegate(receiver_OnReceivedEvent);
             receiver.Start();
             Presence.RegisterSession(destination, peerName, localAddress);
+            registerTimer.Start();
+        }
+
+        private void registerTimer_Tick(object sender, EventArgs e)
+        {
+            // The relaying console times out a peer that has not registered for five seconds
+            Presence.RegisterSession(destination, peerName, localAddress);
         }
 
         private void CastBoard_FormClosing(object sender, FormClosingEventArgs e)
         {
+            registerTimer.Stop();
             Presence.DropSession(destination, peerName, localAddress);
             capture.Dispose();
             player.Close();

@@ -25,7 +25,7 @@ namespace CastConsole
 
         public bool IsTimeout()
 	{
-		TimeSpan ts = TimeStamp.Subtract(DateTime.Now);
+		TimeSpan ts = DateTime.Now.Subtract(TimeStamp);
 		if( ts.TotalSeconds >= 5 )
 		{
 			return true;

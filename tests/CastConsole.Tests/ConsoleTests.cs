@@ -159,5 +159,14 @@ namespace CastConsole.Tests
             Assert.Equal(PlayerStatus.Stopped, state);
             Assert.False(File.Exists(fileName));
         }
+
+        [Fact]
+        public void PeerSilentForFiveSecondsTimesOut()
+        {
+            PeerItem silent = new PeerItem(IPAddress.Parse("192.0.2.9"), "gamma");
+            Thread.Sleep(5100);
+            Assert.True(silent.IsTimeout());
+            Assert.False(new PeerItem(IPAddress.Parse("192.0.2.9"), "gamma").IsTimeout());
+        }
     }
 }
