@@ -63,6 +63,7 @@ namespace CastConsole
         {
             presenceThread.Abort();
             receiveThread.Abort();
+            receiveSocket.Close();
         }
 
         private void OnAddPeer(IPAddress address, string peerName)
@@ -125,16 +126,23 @@ namespace CastConsole
 
         private void Send(object stateInfo)
         {
+            AviSender sender = null;
             try
             {
                 AsyncSendingData Data = (AsyncSendingData)stateInfo;
-                AviSender sender = new AviSender(Data.EndPoint);
+                sender = new AviSender(Data.EndPoint);
                 sender.Send(Data.Data);
-                sender.Close();
             }
             catch (Exception e)
             {
                 Debug.WriteLine(e.ToString());
+            }
+            finally
+            {
+                if (sender != null)
+                {
+                    sender.Close();
+                }
             }
         }
 
@@ -188,7 +196,12 @@ namespace CastConsole
                 }
             }
             catch (ThreadAbortException)
-            { }
+            {
+                if (receiver != null)
+                {
+                    receiver.Close();
+                }
+            }
         }
 
         private void PeerManagement()
@@ -262,9 +275,12 @@ namespace CastConsole
                     }
                     else if (commandName == "HOLD")
                     {
-                        foreach (IPAddress destAddress in peerList.Keys)
+                        lock (peerList.SyncRoot)
                         {
-                            Presence.HoldSession(new IPEndPoint(destAddress, DestinationIP.Port), peerName, peerIP);
+                            foreach (IPAddress destAddress in peerList.Keys)
+                            {
+                                Presence.HoldSession(new IPEndPoint(destAddress, DestinationIP.Port), peerName, peerIP);
+                            }
                         }
                         mainThread.BeginInvoke(new OnHoldingDelegate(OnHolding), peerIP, peerName);
                     }

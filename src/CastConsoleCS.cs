@@ -80,23 +80,14 @@ namespace CastConsole
             byte[] buf = new byte[65536];
 	
             int size = cli.Receive(buf, buf.Length, SocketFlags.None);
-            // FIN受信時は1バイトのFINを受信
-            if (size != 1 || buf[0] != 0xFF)
-            {
-                myFile.Write(buf, 0, size);
-            }
+            myFile.Write(buf, 0, size);
             while (size > 0)
             {
                 size = cli.Receive(buf, buf.Length, SocketFlags.None);
-                // FINが単独の1バイトで届いたとき
-                if (size == 1 && buf[0] == 0xFF)
-                {
-                    break;
-                }
                 myFile.Write(buf, 0, size);
             }
-            // FINがデータの末尾と一緒に届いたときは、書き込んだFINを取り除く
-            if (size == 0 && myFile.Length > 0)
+            // FINは切断前の最後の1バイトなので、書き込んだFINを取り除く
+            if (myFile.Length > 0)
             {
                 myFile.SetLength(myFile.Length - 1);
             }

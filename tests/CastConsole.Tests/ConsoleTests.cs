@@ -1,9 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -22,7 +24,7 @@ namespace CastConsole.Tests
         public readonly BlockingCollection<string> Events = new BlockingCollection<string>();
         public readonly IPEndPoint Destination = new IPEndPoint(IPAddress.Loopback, 55000);
         public Form Form;
-        private AsyncReceiver receiver;
+        public AsyncReceiver Receiver;
         private readonly Thread uiThread;
 
         public ConsoleFixture()
@@ -32,13 +34,13 @@ namespace CastConsole.Tests
             {
                 Form = new Form();
                 IntPtr handle = Form.Handle;
-                receiver = new AsyncReceiver(Form, Destination);
-                receiver.NewPeerEvent += (s, e) => Events.Add("new " + e.Name + " " + e.Address);
-                receiver.DropPeerEvent += (s, e) => Events.Add("drop " + e.Address);
-                receiver.OnHoldingEvent += (s, e) => Events.Add("hold " + e.Name + " " + e.Address);
-                receiver.OnReceivingEvent += (s, e) => Events.Add("receiving");
-                receiver.OnReceivedEvent += (s, e) => Events.Add("received " + e.FileName);
-                receiver.Start();
+                Receiver = new AsyncReceiver(Form, Destination);
+                Receiver.NewPeerEvent += (s, e) => Events.Add("new " + e.Name + " " + e.Address);
+                Receiver.DropPeerEvent += (s, e) => Events.Add("drop " + e.Address);
+                Receiver.OnHoldingEvent += (s, e) => Events.Add("hold " + e.Name + " " + e.Address);
+                Receiver.OnReceivingEvent += (s, e) => Events.Add("receiving");
+                Receiver.OnReceivedEvent += (s, e) => Events.Add("received " + e.FileName);
+                Receiver.Start();
                 ready.Set();
                 Application.Run();
             });
@@ -52,6 +54,17 @@ namespace CastConsole.Tests
             }
         }
 
+        public byte[] ReceivedClip()
+        {
+            Assert.Equal("receiving", Next());
+            string received = Next();
+            Assert.StartsWith("received ", received);
+            string fileName = received.Substring("received ".Length);
+            byte[] clip = File.ReadAllBytes(fileName);
+            File.Delete(fileName);
+            return clip;
+        }
+
         public string Next()
         {
             string item;
@@ -62,7 +75,7 @@ namespace CastConsole.Tests
         {
             Form.Invoke(new MethodInvoker(() =>
             {
-                receiver.Stop();
+                Receiver.Stop();
                 Application.ExitThread();
             }));
             uiThread.Join();
@@ -91,12 +104,20 @@ namespace CastConsole.Tests
             sender.Close();
 
             Assert.False(File.Exists(sent));
-            Assert.Equal("receiving", console.Next());
-            string received = console.Next();
-            Assert.StartsWith("received ", received);
-            string fileName = received.Substring("received ".Length);
-            Assert.Equal(clip, File.ReadAllBytes(fileName));
-            File.Delete(fileName);
+            Assert.Equal(clip, console.ReceivedClip());
+
+            // A 0xFF data byte that arrives alone does not end the clip; the last byte does
+            using (TcpClient client = new TcpClient())
+            {
+                client.NoDelay = true;
+                client.Connect(console.Destination);
+                foreach (byte[] part in new byte[][] { new byte[] { 1, 2 }, new byte[] { 0xFF }, new byte[] { 3 }, new byte[] { 0xFF } })
+                {
+                    client.GetStream().Write(part, 0, part.Length);
+                    Thread.Sleep(200);
+                }
+            }
+            Assert.Equal(new byte[] { 1, 2, 0xFF, 3 }, console.ReceivedClip());
         }
 
         [Fact]
@@ -161,12 +182,29 @@ namespace CastConsole.Tests
         }
 
         [Fact]
-        public void PeerSilentForFiveSecondsTimesOut()
+        public void PeersSilentForFiveSecondsAreDroppedAtTheNextClip()
         {
-            PeerItem silent = new PeerItem(IPAddress.Parse("192.0.2.9"), "gamma");
+            Hashtable peerList = (Hashtable)typeof(AsyncReceiver).GetField("peerList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(console.Receiver);
+            lock (peerList.SyncRoot)
+            {
+                foreach (string address in new string[] { "192.0.2.9", "192.0.2.10" })
+                {
+                    peerList[IPAddress.Parse(address)] = new PeerItem(IPAddress.Parse(address), "gamma");
+                }
+            }
             Thread.Sleep(5100);
-            Assert.True(silent.IsTimeout());
             Assert.False(new PeerItem(IPAddress.Parse("192.0.2.9"), "gamma").IsTimeout());
+
+            AviSender sender = new AviSender(console.Destination);
+            sender.Send(new byte[] { 1, 2, 3 });
+            sender.Close();
+            Assert.Equal("receiving", console.Next());
+            Assert.StartsWith("drop 192.0.2.", console.Next());
+            Assert.StartsWith("drop 192.0.2.", console.Next());
+            string received = console.Next();
+            Assert.StartsWith("received ", received);
+            File.Delete(received.Substring("received ".Length));
+            Assert.Empty(peerList);
         }
     }
 }
