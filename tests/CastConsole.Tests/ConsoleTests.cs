@@ -182,25 +182,22 @@ namespace CastConsole.Tests
         }
 
         [Fact]
-        public void PeersSilentForFiveSecondsAreDroppedAtTheNextClip()
+        public void PeerSilentForFiveSecondsIsDroppedAtTheNextClip()
         {
             Hashtable peerList = (Hashtable)typeof(AsyncReceiver).GetField("peerList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(console.Receiver);
+            IPAddress silent = IPAddress.Parse("192.0.2.9");
             lock (peerList.SyncRoot)
             {
-                foreach (string address in new string[] { "192.0.2.9", "192.0.2.10" })
-                {
-                    peerList[IPAddress.Parse(address)] = new PeerItem(IPAddress.Parse(address), "gamma");
-                }
+                peerList[silent] = new PeerItem(silent, "gamma");
             }
             Thread.Sleep(5100);
-            Assert.False(new PeerItem(IPAddress.Parse("192.0.2.9"), "gamma").IsTimeout());
+            Assert.False(new PeerItem(silent, "gamma").IsTimeout());
 
             AviSender sender = new AviSender(console.Destination);
             sender.Send(new byte[] { 1, 2, 3 });
             sender.Close();
             Assert.Equal("receiving", console.Next());
-            Assert.StartsWith("drop 192.0.2.", console.Next());
-            Assert.StartsWith("drop 192.0.2.", console.Next());
+            Assert.Equal("drop 192.0.2.9", console.Next());
             string received = console.Next();
             Assert.StartsWith("received ", received);
             File.Delete(received.Substring("received ".Length));
