@@ -61,9 +61,9 @@ namespace CastConsole
 			this.socket.Connect(endPoint);
 			this.socket.SendTo(data, SocketFlags.None, this.endPoint);
 
-			Byte[] destiny;
-			destiny = new byte[] {0xFF};
-			this.socket.SendTo(destiny, 0, destiny.Length, SocketFlags.None, this.endPoint);
+			Byte[] endMarker;
+			endMarker = new byte[] {0xFF};
+			this.socket.SendTo(endMarker, 0, endMarker.Length, SocketFlags.None, this.endPoint);
 
 			this.socket.Disconnect(true);
 		}
