@@ -369,7 +369,7 @@ namespace CastConsole
                     audioCompressor = AudioCompressor;
                 }
             }
-            return (Filter)audioCompressor;
+            return audioCompressor;
         }
 
         private Filter GetVideoDevice()
@@ -418,7 +418,7 @@ namespace CastConsole
                     videoCompressor = VideoCompressor;
                 }
             }
-            return (Filter)videoCompressor;
+            return videoCompressor;
         }
 
         private string GetTempFile()
