@@ -216,7 +216,6 @@ namespace CastConsole
                     byte[] peek = new byte[presence.ReceiveBufferSize];
                     int size = presence.ReceiveFrom(peek, peek.Length, SocketFlags.None, ref peekEP);
                     remoteEP = (IPEndPoint)peekEP;
-                    IPEndPoint localEP = (IPEndPoint)presence.LocalEndPoint;
                     command.Append(new UTF8Encoding().GetString(peek, 0, size));
                     string strCommand = command.ToString();
                     int spaceIndex = strCommand.IndexOf(' ');
