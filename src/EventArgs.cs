@@ -4,10 +4,10 @@ namespace CastConsole
 {
     public class ReceivedEventArgs
     {
-	    private string Path = null;
+	    private string fileName = null;
 	    public ReceivedEventArgs(string fileName)
 	    {
-		    Path = fileName;
+		    this.fileName = fileName;
 	    }
 	    public ReceivedEventArgs()
 	    {}
@@ -15,7 +15,7 @@ namespace CastConsole
 	    {
 		    get
 		    {
-			    return Path;
+			    return fileName;
 		    }
 	    }
     }
