@@ -6,7 +6,7 @@ namespace CastConsole
     public class PeerItem
     {
         private IPAddress ip = IPAddress.IPv6Loopback;
-        private string peer = string.Empty;
+        private string name = string.Empty;
         private DateTime HeartbeatTime = DateTime.Now;
 
         public PeerItem()
@@ -15,7 +15,7 @@ namespace CastConsole
         public PeerItem(IPAddress address, string peerName)
         {
             ip = address;
-            peer = peerName;
+            name = peerName;
         }
 
         public void SetHeartbeat()
@@ -62,7 +62,7 @@ namespace CastConsole
             {
                 if (value != null && value != string.Empty)
                 {
-                    peer = value;
+                    name = value;
                 }
                 else
                 {
@@ -71,7 +71,7 @@ namespace CastConsole
             }
             get
             {
-                return peer;
+                return name;
             }
         }
     }
