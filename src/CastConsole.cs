@@ -3,9 +3,6 @@ using System.Net.Sockets;
 
 namespace CastConsole
 {
-	// ======================
-	// = 事件参数类型
-	// ======================
 	public enum ConsoleStatus
 	{
 		/// <summary>
